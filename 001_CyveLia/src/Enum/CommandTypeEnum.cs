@@ -1,0 +1,11 @@
+using System;
+
+namespace CyveLia.Enum
+{
+    public enum CommandTypeEnum
+    {
+        PrintImage = 0,
+        PrintText =1
+   
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace CyveLia.Enum
+{
+    public enum HttpListenerLogTypeEnum
+    {
+        Connected = 0,
+        Disconnect = 1,
+        Log = 2
+    }
+}
