@@ -39,18 +39,18 @@ namespace CyveLiaPrinter.Servise
         {
             switch (data.printerLog)
             {
-                case CyveLia.Enum.HttpListenerLogTypeEnum.Cnnect:
+                case CyveLia.Enum.HttpListenerLogTypeEnum.Connected:
 
                     Log.SaveLog("Servise Connected : " + data.Description);
                     break;
-                // A disconnect stops the whole service through the service controller, which then
-                // runs OnStop.
+                // A disconnect stops the whole service: Stop runs OnStop at once, and a stop already
+                // under way returns from StopService.
                 case CyveLia.Enum.HttpListenerLogTypeEnum.Disconnect:
                     Log.SaveLog("Servise Disconnect : " + data.Description);
                     Stop();
 
                     break;
-                case CyveLia.Enum.HttpListenerLogTypeEnum.Listener:
+                case CyveLia.Enum.HttpListenerLogTypeEnum.Log:
                     Log.SaveLog("Servise : " + data.Description);
 
                     break;
