@@ -35,6 +35,7 @@ namespace CyveLia.Model
         }
         public void StopService()
         {
+            if (!listener.IsListening) return;
             listener.Stop();
 
             mainThread.Abort();
@@ -77,11 +78,11 @@ namespace CyveLia.Model
                              )
                     {
                         string error = "Error 403 Access Denied";
+                        context.Response.StatusCode = 403;
+                        context.Response.StatusDescription = "Error 403 Access Denied";
                         var buffer = System.Text.Encoding.UTF8.GetBytes(error);
                         response.OutputStream.Write(buffer, 0, buffer.Length);
                         response.OutputStream.Close();
-                        context.Response.StatusCode = 403;
-                        context.Response.StatusDescription = "Error 403 Access Denied";
                         socetLog(new HttpListenerLogModel { Description = "Access Denied ", printerLog = HttpListenerLogTypeEnum.Log });
 
                     }
@@ -93,12 +94,12 @@ namespace CyveLia.Model
                             {
                                 RequestPrinters requestPrinters = new RequestPrinters();
                                 string result = JsonConvert.SerializeObject(requestPrinters.GetPrinters());
+                                context.Response.StatusCode = 200;
+                                context.Response.StatusDescription = "OK";
                                 var buffer = System.Text.Encoding.UTF8.GetBytes(result);
                                 response.OutputStream.Write(buffer, 0, buffer.Length);
                                 response.OutputStream.Close();
 
-                                context.Response.StatusCode = 200;
-                                context.Response.StatusDescription = "OK";
                                 socetLog(new HttpListenerLogModel { Description = "Request a printer list and Send printer list ", printerLog = HttpListenerLogTypeEnum.Log });
                             }
                             else if (request.Url.ToString() == urlListener + RequestTypeEnum.PrintDocument)
@@ -122,24 +123,24 @@ namespace CyveLia.Model
                                 RequestPrintDocument requestPrintDocument = new RequestPrintDocument();
                                 ResultPrintModel result = requestPrintDocument.RequestPrint(requestModel);
                                 string resultJson = JsonConvert.SerializeObject(result);
+                                context.Response.StatusCode = 200;
+                                context.Response.StatusDescription = "OK";
                                     var buffer = System.Text.Encoding.UTF8.GetBytes(resultJson);
                                     response.OutputStream.Write(buffer, 0, buffer.Length);
                                     response.OutputStream.Close();
 
 
-                                context.Response.StatusCode = 200;
-                                context.Response.StatusDescription = "OK";
                                 socetLog(new HttpListenerLogModel {Description = "Print request And file printing ", printerLog = HttpListenerLogTypeEnum.Log});
                             }
                             else
                             {
                                 string error = "Error Request not defined";
+                                context.Response.StatusCode = 404;
+                                context.Response.StatusDescription = error;
                                 var buffer = System.Text.Encoding.UTF8.GetBytes(error);
                                 response.OutputStream.Write(buffer, 0, buffer.Length);
                                 response.OutputStream.Close();
 
-                                context.Response.StatusCode = 404;
-                                context.Response.StatusDescription = error;
                                 socetLog(new HttpListenerLogModel { Description = "Incorrect request ", printerLog = HttpListenerLogTypeEnum.Log });
 
                             }
@@ -151,12 +152,12 @@ namespace CyveLia.Model
                             {
                                 socetLog(new HttpListenerLogModel { Description = "Error Receiving Data : " + e.Message, printerLog = HttpListenerLogTypeEnum.Log });
                                 string error = "Error Request not defined";
+                                context.Response.StatusCode = 404;
+                                context.Response.StatusDescription = error;
                                 var buffer = System.Text.Encoding.UTF8.GetBytes(error);
                                 response.OutputStream.Write(buffer, 0, buffer.Length);
                                 response.OutputStream.Close();
 
-                                context.Response.StatusCode = 404;
-                                context.Response.StatusDescription = error;
                                 socetLog(new HttpListenerLogModel { Description = "Bad Request ", printerLog = HttpListenerLogTypeEnum.Log });
                             }
                          }
