@@ -1,0 +1,76 @@
+using System;
+using System.Diagnostics;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Linq;
+using CyveLia.Enum;
+using CyveLia.Model;
+using Xunit;
+
+namespace CyveLia.Tests
+{
+    public class PrintingTests
+    {
+        // The device of stubs/printers.sh's Receipt printer.
+        private const string ReceiptFile = "/var/tmp/Receipt.ps";
+
+        [Fact]
+        public void Printers_AreListedWithTheirStatus()
+        {
+            var printers = new RequestPrinters().GetPrinters();
+            Assert.Equal(PrinterStatusTypeEnum.Active, printers.Single(p => p.PrinterName == "Receipt").PrinterStatus);
+            Assert.Equal(PrinterStatusTypeEnum.Inactive, printers.Single(p => p.PrinterName == "Offline").PrinterStatus);
+            Assert.Equal("Receipt", new RequestPrinters().CheckStatusPrinter("rECEIPT").PrinterName);
+            Assert.Equal(PrinterStatusTypeEnum.NotFound, new RequestPrinters().CheckStatusPrinter("Nothing").PrinterStatus);
+        }
+
+        [Fact]
+        public void PrintImage_ReachesThePrinter()
+        {
+            using (var bitmap = new Bitmap(40, 20))
+            using (var stream = new MemoryStream())
+            {
+                using (Graphics graphics = Graphics.FromImage(bitmap)) graphics.FillRectangle(Brushes.Black, 5, 5, 30, 10);
+                bitmap.Save(stream, ImageFormat.Png);
+                AssertPrinted(CommandTypeEnum.PrintImage, Convert.ToBase64String(stream.ToArray()));
+            }
+        }
+
+        [Fact]
+        public void PrintText_ReachesThePrinter()
+        {
+            AssertPrinted(CommandTypeEnum.PrintText, "Total 12.50");
+        }
+
+        [Fact]
+        public void RequestPrint_AnswersEachError()
+        {
+            Assert.Equal(ResultStatusTypeEnum.PrintNotFound, Print(CommandTypeEnum.PrintImage, "Nothing:80mm", "").ResultStatusType);
+            Assert.Equal(ResultStatusTypeEnum.PrinterDeviceOff, Print(CommandTypeEnum.PrintText, "Offline", "Total").ResultStatusType);
+            Assert.Equal(ResultStatusTypeEnum.UnknownError, Print(CommandTypeEnum.PrintImage, "Receipt", "not base64!").ResultStatusType);
+            Assert.Equal(ResultStatusTypeEnum.UnknownPrinterFileType, Print((CommandTypeEnum)9, "Receipt", "").ResultStatusType);
+        }
+
+        private static ResultPrintModel Print(CommandTypeEnum command, string printer, string data)
+        {
+            return new RequestPrintDocument().RequestPrint(new RequestModel { IdRequest = 7, CommandTypeEnum = command, PrinterName = printer, PrinterData = data });
+        }
+
+        private static void AssertPrinted(CommandTypeEnum command, string data)
+        {
+            ServiceTests.WaitFor(() => PendingJobs() == "");
+            File.WriteAllText(ReceiptFile, "");
+            ResultPrintModel result = Print(command, "Receipt:80mm", data);
+            Assert.Equal(7, result.IdRequest);
+            Assert.Equal(ResultStatusTypeEnum.Printed, result.ResultStatusType);
+            ServiceTests.WaitFor(() => File.ReadAllText(ReceiptFile).Contains("showpage"));
+        }
+
+        private static string PendingJobs()
+        {
+            using (Process lpstat = Process.Start(new ProcessStartInfo("lpstat", "-o Receipt") { UseShellExecute = false, RedirectStandardOutput = true }))
+                return lpstat.StandardOutput.ReadToEnd();
+        }
+    }
+}
