@@ -60,7 +60,7 @@ namespace System.Management
 
     public class ManagementObjectSearcher
     {
-        private const string PrinterState_Stopped = "5";
+        private const string PrinterStateStopped = "5";
         private readonly ObjectQuery query;
 
         public ManagementObjectSearcher(ObjectQuery query)
@@ -85,7 +85,7 @@ namespace System.Management
                     {
                         { "Name", dest.Name },
                         { "PortName", GetOption(dest, "device-uri") ?? "" },
-                        { "WorkOffline", GetOption(dest, "printer-state") == PrinterState_Stopped }
+                        { "WorkOffline", GetOption(dest, "printer-state") == PrinterStateStopped }
                     }));
                 }
             }
