@@ -90,9 +90,9 @@ namespace CyveLia
                 using (MemoryStream ms = new MemoryStream(imageBytes))
                 {
                     image = Image.FromStream(ms);
+                    myBitmap = new Bitmap(image);
                 }
 
-                myBitmap = new Bitmap(image);
                 wight = 284;
                 hight = myBitmap.Height * 284 / myBitmap.Width;
                 myBitmap = make_bw(myBitmap);
@@ -196,7 +196,9 @@ namespace CyveLia
            for( int i = 0; i < text.Length; i++)
             {
                 stride++;
-                if (stride < 284)
+                if (text[i] == '\n') stride = 0;
+                // About 25 characters of the 20 pixel font fit in the 284 pixel wide bitmap.
+                if (stride < 25)
                 {
                     newtext =newtext + text[i];
                 }

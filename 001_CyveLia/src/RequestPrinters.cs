@@ -26,12 +26,12 @@ namespace CyveLia
         {
             List <PrinterModel> printerModels = new List<PrinterModel>();
 
-            ManagementScope oMs = new ManagementScope(@"\\root\cimv2");
+            ManagementScope oMs = new ManagementScope(@"\\.\root\cimv2");
             oMs.Connect();
             ObjectQuery oQuery = new ObjectQuery("SELECT * FROM Win32_Printer");
 
-            ManagementObjectSearcher oSearcher = new ManagementObjectSearcher(oQuery);
-            ManagementObjectCollection oReturnCollection = oSearcher.Get();
+            using (ManagementObjectSearcher oSearcher = new ManagementObjectSearcher(oQuery))
+            using (ManagementObjectCollection oReturnCollection = oSearcher.Get())
             foreach (ManagementObject oReturn in oReturnCollection)
             {
                 string printName = oReturn["Name"].ToString();
@@ -50,6 +50,7 @@ namespace CyveLia
                 {
                     printerModels.Add(new PrinterModel { PrinterName = printName, PortName = portName, PrinterStatus = status });
                 }
+                oReturn.Dispose();
                 
             }
            return printerModels;

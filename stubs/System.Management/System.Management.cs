@@ -1,6 +1,7 @@
 // Stand-in for the framework's System.Management (WMI), used off Windows: Mono's own throws
 // NotImplementedException and NuGet's works on Windows only. It answers only the Win32_Printer
-// query of RequestPrinters, from the machine's CUPS destinations through libcups.
+// query of RequestPrinters, from the machine's CUPS destinations through libcups. Its objects
+// hold nothing to release, so their Dispose does nothing.
 using System.Collections;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
@@ -9,12 +10,18 @@ namespace System.Management
 {
     public class ManagementScope
     {
+        private readonly string path;
+
         public ManagementScope(string path)
         {
+            this.path = path;
         }
 
+        // Only this machine is answered: a path \\SERVER\NAMESPACE must name it as ".".
         public void Connect()
         {
+            if (path.StartsWith(@"\\") && !path.StartsWith(@"\\.\"))
+                throw new COMException("The RPC server is unavailable: " + path);
         }
     }
 
@@ -28,7 +35,7 @@ namespace System.Management
         public string QueryString { get; private set; }
     }
 
-    public class ManagementObject
+    public class ManagementObject : IDisposable
     {
         private readonly Dictionary<string, object> properties;
 
@@ -41,9 +48,13 @@ namespace System.Management
         {
             get { return properties[propertyName]; }
         }
+
+        public void Dispose()
+        {
+        }
     }
 
-    public class ManagementObjectCollection : IEnumerable
+    public class ManagementObjectCollection : IEnumerable, IDisposable
     {
         private readonly List<ManagementObject> objects;
 
@@ -56,9 +67,13 @@ namespace System.Management
         {
             return objects.GetEnumerator();
         }
+
+        public void Dispose()
+        {
+        }
     }
 
-    public class ManagementObjectSearcher
+    public class ManagementObjectSearcher : IDisposable
     {
         private const string PrinterStateStopped = "5";
         private readonly ObjectQuery query;
@@ -94,6 +109,10 @@ namespace System.Management
                 cupsFreeDests(count, dests);
             }
             return new ManagementObjectCollection(printers);
+        }
+
+        public void Dispose()
+        {
         }
 
         private static string GetOption(CupsDest dest, string name)

@@ -40,7 +40,10 @@ namespace CyveLia.Tests
         [Fact]
         public void PrintText_ReachesThePrinter()
         {
-            AssertPrinted(CommandTypeEnum.PrintText, "Total 12.50");
+            string threeLines = PageSize(AssertPrinted(CommandTypeEnum.PrintText, "Tea 2.00\nCake 3.10\nTotal 5.10"));
+            // A line wider than the page is wrapped, and each line of the text counts on its own.
+            Assert.Equal(threeLines, PageSize(AssertPrinted(CommandTypeEnum.PrintText, "Coffee large with oat milk 2 x 3.50 = 7.00 and a muffin 2.10")));
+            Assert.Equal(threeLines, PageSize(AssertPrinted(CommandTypeEnum.PrintText, "Coffee 3.50\nMuffin 2.10\nTotal 5.60")));
         }
 
         [Fact]
@@ -57,7 +60,12 @@ namespace CyveLia.Tests
             return new RequestPrintDocument().RequestPrint(new RequestModel { IdRequest = 7, CommandTypeEnum = command, PrinterName = printer, PrinterData = data });
         }
 
-        private static void AssertPrinted(CommandTypeEnum command, string data)
+        private static string PageSize(string postScript)
+        {
+            return postScript.Split('\n').Single(line => line.StartsWith("%%DocumentMedia:"));
+        }
+
+        private static string AssertPrinted(CommandTypeEnum command, string data)
         {
             ServiceTests.WaitFor(() => PendingJobs() == "");
             File.WriteAllText(ReceiptFile, "");
@@ -65,6 +73,7 @@ namespace CyveLia.Tests
             Assert.Equal(7, result.IdRequest);
             Assert.Equal(ResultStatusTypeEnum.Printed, result.ResultStatusType);
             ServiceTests.WaitFor(() => File.ReadAllText(ReceiptFile).Contains("showpage"));
+            return File.ReadAllText(ReceiptFile);
         }
 
         private static string PendingJobs()
