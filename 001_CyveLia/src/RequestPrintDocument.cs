@@ -12,8 +12,8 @@ namespace CyveLia
     {
 
         private Bitmap myBitmap;
-        private int wight;
-        private int hight;
+        private int width;
+        private int height;
 
         public RequestPrintDocument()
         {
@@ -93,8 +93,8 @@ namespace CyveLia
                     myBitmap = new Bitmap(image);
                 }
 
-                wight = 284;
-                hight = myBitmap.Height * 284 / myBitmap.Width;
+                width = 284;
+                height = myBitmap.Height * 284 / myBitmap.Width;
                 myBitmap = make_bw(myBitmap);
 
                 System.Drawing.Printing.PrintDocument pd = new System.Drawing.Printing.PrintDocument();
@@ -109,7 +109,7 @@ namespace CyveLia
                 
                 pd.PrintController = new StandardPrintController();
 
-                pd.DefaultPageSettings.PaperSize = new PaperSize("custom", wight, hight);
+                pd.DefaultPageSettings.PaperSize = new PaperSize("custom", width, height);
                 pd.DefaultPageSettings.Margins = new Margins(0, 0, 0, 0);
                 pd.PrinterSettings.DefaultPageSettings.Margins = new Margins(0, 0, 0, 0);
 
@@ -132,12 +132,12 @@ namespace CyveLia
             ResultPrintModel resultPrintModel = new ResultPrintModel();
             try
             {
-                string formatString =  FotmatSting(text);
+                string formatString =  FormatString(text);
 
                  myBitmap = CreateBitmapImage(formatString);
                 
-                wight = 284;
-                hight = myBitmap.Height/ (myBitmap.Width / 284);
+                width = 284;
+                height = myBitmap.Height/ (myBitmap.Width / 284);
                 myBitmap = make_bw(myBitmap);
 
 
@@ -149,7 +149,7 @@ namespace CyveLia
 
                 pd.PrintController = new StandardPrintController();
 
-                pd.DefaultPageSettings.PaperSize = new PaperSize("custom", wight, hight);
+                pd.DefaultPageSettings.PaperSize = new PaperSize("custom", width, height);
                 pd.DefaultPageSettings.Margins = new Margins(0, 0, 0, 0);
                 pd.PrinterSettings.DefaultPageSettings.Margins = new Margins(0, 0, 0, 0);
 
@@ -167,7 +167,7 @@ namespace CyveLia
         }
         private void pd_PrintPage(object sender, PrintPageEventArgs e)
         {
-            Rectangle loc = new Rectangle(0, 0, wight, hight);
+            Rectangle loc = new Rectangle(0, 0, width, height);
             e.Graphics.DrawImage(myBitmap, loc);
         }
 
@@ -189,7 +189,7 @@ namespace CyveLia
         }
 
 
-        private String FotmatSting(String text)
+        private String FormatString(String text)
         {
             int stride = 0;
             string newtext = "";

@@ -19,8 +19,8 @@ namespace CyveLia
 
         public PrinterModel CheckStatusPrinter(string printerName)
         {
-            List<PrinterModel> printerModelsLis = getPrinter(printerName);
-            if (printerModelsLis.Count == 0) return new PrinterModel { PrinterName = printerName, PrinterStatus = PrinterStatusTypeEnum.NotFound }; else return printerModelsLis[0];
+            List<PrinterModel> printerModelsList = getPrinter(printerName);
+            if (printerModelsList.Count == 0) return new PrinterModel { PrinterName = printerName, PrinterStatus = PrinterStatusTypeEnum.NotFound }; else return printerModelsList[0];
         }
         private List<PrinterModel> getPrinter(string printerName)
         {
