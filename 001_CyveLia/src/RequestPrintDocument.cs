@@ -86,15 +86,14 @@ namespace CyveLia
             {
 
                 byte[] imageBytes = Convert.FromBase64String(imgBase64);
-                Image image = null;
                 using (MemoryStream ms = new MemoryStream(imageBytes))
                 {
-                    image = Image.FromStream(ms);
+                    Image image = Image.FromStream(ms);
                     myBitmap = new Bitmap(image);
                 }
 
                 width = 284;
-                height = myBitmap.Height * 284 / myBitmap.Width;
+                height = myBitmap.Height * width / myBitmap.Width;
                 myBitmap = make_bw(myBitmap);
 
                 System.Drawing.Printing.PrintDocument pd = new System.Drawing.Printing.PrintDocument();
@@ -118,7 +117,7 @@ namespace CyveLia
                 resultPrintModel.ResultData = ResultStatusTypeEnum.Printed.ToString();
 
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 resultPrintModel.ResultStatusType = ResultStatusTypeEnum.UnknownError;
                 resultPrintModel.ResultData = ResultStatusTypeEnum.UnknownError.ToString();
@@ -137,7 +136,7 @@ namespace CyveLia
                  myBitmap = CreateBitmapImage(formatString);
                 
                 width = 284;
-                height = myBitmap.Height/ (myBitmap.Width / 284);
+                height = myBitmap.Height/ (myBitmap.Width / width);
                 myBitmap = make_bw(myBitmap);
 
 
@@ -158,7 +157,7 @@ namespace CyveLia
                 resultPrintModel.ResultData = ResultStatusTypeEnum.Printed.ToString();
 
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 resultPrintModel.ResultStatusType = ResultStatusTypeEnum.UnknownError;
                 resultPrintModel.ResultData = ResultStatusTypeEnum.UnknownError.ToString();

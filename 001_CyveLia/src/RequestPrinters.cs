@@ -46,7 +46,7 @@ namespace CyveLia
                 {
                     status = PrinterStatusTypeEnum.Active;
                 }
-                if(printerName == "" || oReturn["Name"].ToString().ToLower() == printerName.ToString().ToLower())
+                if(printerName == "" || oReturn["Name"].ToString().ToLower() == printerName.ToLower())
                 {
                     printerModels.Add(new PrinterModel { PrinterName = printName, PortName = portName, PrinterStatus = status });
                 }

@@ -67,7 +67,6 @@ namespace CyveLia.Model
                     response.Headers.Add("Access-Control-Allow-Methods", "POST");
 
 
-                    string req = request.Headers.Get("Origin");
                     if (request.Headers.Get("Origin") == null || request.Headers.Get("Origin").Trim() == "" ||
                         (request.Headers.Get("Origin") != "" && !IsApprovedOrigin(request.Headers.Get("Origin").ToLower(), "https://pos-d.shopfront.example") &&
                         !IsApprovedOrigin(request.Headers.Get("Origin").ToLower(), "https://pos-b.shopfront.example") &&
@@ -117,8 +116,7 @@ namespace CyveLia.Model
 
 
 
-                                RequestModel requestModel = null;
-                                    requestModel = JsonConvert.DeserializeObject<RequestModel>(text);
+                                RequestModel requestModel = JsonConvert.DeserializeObject<RequestModel>(text);
 
                                 RequestPrintDocument requestPrintDocument = new RequestPrintDocument();
                                 ResultPrintModel result = requestPrintDocument.RequestPrint(requestModel);
